@@ -12,7 +12,6 @@ using ASAM.HILAPI.torneTec.MAPort.Stimulus;
 using System.Configuration.Assemblies;
 using System.Globalization;
 using ASAM.HILAPI.Interfaces.Common.Capturing;
-using ASAM.HILAPI.Interfaces.Common.Simulator;
 using System.Diagnostics;
 
 namespace ASAM.HILAPI.torneTec.MAPort

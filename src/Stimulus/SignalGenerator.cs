@@ -7,8 +7,6 @@ using ASAM.HILAPI.torneTec.MAPort.Properties;
 using ASAM.HILAPI.Implementation.Common.Error;
 using ASAM.HILAPI.Interfaces.MAPort.Stimulus;
 using ASAM.HILAPI.Interfaces.MAPort.Stimulus.Enum;
-using ASAM.HILAPI.Implementation.Common.Configuration;
-using ASAM.HILAPI.Interfaces.Common.Error;
 
 using ASAM.HILAPI.Interfaces.Common.Signal;
 using ASAM.HILAPI.torneTec.Common.Signal;

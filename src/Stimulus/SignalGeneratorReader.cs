@@ -1,5 +1,4 @@
 using ASAM.HILAPI.Implementation.Common.Error;
-using ASAM.HILAPI.Interfaces.Common.DocumentHandling;
 using ASAM.HILAPI.Interfaces.MAPort.Stimulus;
 using ASAM.HILAPI.torneTec.MAPort.Properties;
 using System.Configuration.Assemblies;

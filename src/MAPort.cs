@@ -439,7 +439,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                                                             , maportAssemblyPath));
                 }
             }
-            catch (SystemException ex)
+            catch (Exception ex)
             {
                 if (null != ex.InnerException)
                 {

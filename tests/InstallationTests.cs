@@ -29,5 +29,13 @@ namespace ASAM.HILAPI.torneTec.MAPort.Tests
                 Assert.Equal("Cannot find the installation set with the GUID " + Guid + ".", e.Message);
             });
         }
+
+        [Fact]
+        public void DebugGuidAndOtherLetterCaseAreAccepted()
+        {
+            string root = Environment.GetEnvironmentVariable(Sets).Split('=')[1];
+            WithSets("DAF3FC1A-01D3-4897-B3A9-0A486414BD67=" + root, () => new SignalGenerator());
+            WithSets(Guid.ToLower() + "=" + root, () => new SignalGenerator());
+        }
     }
 }

@@ -77,12 +77,17 @@ namespace ASAM.HILAPI.torneTec.Implementation
             return XDocument.Load(Path.Combine(directory, "Platforms.xml")).Root.Elements("Platform");
         }
 
+        private static XElement Named(IEnumerable<XElement> elements, string kind, string name)
+        {
+            XElement found = elements.FirstOrDefault(e => (string)e.Attribute("Name") == name);
+            if (found == null)
+                throw Error("Unknown " + kind + " <" + name + ">");
+            return found;
+        }
+
         private static XElement Platform(string name)
         {
-            XElement found = Platforms().FirstOrDefault(p => (string)p.Attribute("Name") == name);
-            if (found == null)
-                throw Error("Unknown platform <" + name + ">");
-            return found;
+            return Named(Platforms(), "platform", name);
         }
 
         private void Open()
@@ -100,10 +105,7 @@ namespace ASAM.HILAPI.torneTec.Implementation
         private XElement Variable(string name)
         {
             Open();
-            XElement found = platform.Elements("Variable").FirstOrDefault(v => (string)v.Attribute("Name") == name);
-            if (found == null)
-                throw Error("Unknown variable <" + name + ">");
-            return found;
+            return Named(platform.Elements("Variable"), "variable", name);
         }
 
         public IList<string> TaskNames { get { return Names("Task"); } }
@@ -142,8 +144,8 @@ namespace ASAM.HILAPI.torneTec.Implementation
 
         public ICapture CreateCapture(string task)
         {
-            if (!TaskNames.Contains(task))
-                throw Error("Unknown task <" + task + ">");
+            Open();
+            Named(platform.Elements("Task"), "task", task);
             return new Capture(task);
         }
 

@@ -93,7 +93,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                     throw new SystemException(String.Format("Could not load assembly <{0}>", path));
                 }
             }
-            catch (Exception ex)
+            catch (TargetInvocationException ex)
             {
                 if (ex.InnerException != null)
                     throw ex.InnerException;
@@ -168,7 +168,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                     throw new SystemException(String.Format("Could not load assembly <{0}>", path));
                 }
             }
-            catch (Exception ex)
+            catch (TargetInvocationException ex)
             {
                 if (ex.InnerException != null)
                     throw ex.InnerException;
@@ -243,7 +243,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                     throw new SystemException(String.Format("Could not load assembly <{0}>", path));
                 }
             }
-            catch (Exception ex)
+            catch (TargetInvocationException ex)
             {
                 if (ex.InnerException != null)
                     throw ex.InnerException;
@@ -349,7 +349,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                     }
                 }
             }
-            catch (Exception ex)
+            catch (TargetInvocationException ex)
             {
                 if (ex.InnerException != null)
                     throw ex.InnerException;

@@ -43,7 +43,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                                                                     ,Resources.MAPORT_IMPL_VER
                                                                     ,configurationDict);
             }
-            catch (Exception e)
+            catch (TargetInvocationException e)
             {
                 // Exceptions raised inside the loaded implementation arrive wrapped by the
                 // reflective creation; rethrowing the inner exception surfaces the original error,
@@ -77,7 +77,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                     method.Invoke(this.internalMAPort, null);
                 }
             }
-            catch (SystemException ex)
+            catch (Exception ex)
             {
                 if (null != ex.InnerException)
                 {
@@ -297,7 +297,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                                                             , maportAssemblyPath));
                 }
             }
-            catch (SystemException ex)
+            catch (Exception ex)
             {
                 if (null != ex.InnerException)
                 {

@@ -87,7 +87,8 @@ namespace ASAM.HILAPI.torneTec.MAPort.Tests
             DateTime date;
             ConnectionType connection;
             Assert.Throws<HILAPIException>(() => MAPort.getPlatformInformation("NoRig", out path, out date, out connection));
-            Assert.Throws<HILAPIException>(() => new MAPort(new Dictionary<string, string> { { "PlatformName", "NoRig" } }));
+            Exception error = Assert.Throws<InvalidOperationException>(() => new MAPort(new Dictionary<string, string> { { "PlatformName", "NoRig" } }));
+            Assert.IsType<HILAPIException>(error.InnerException);
             MAPort port = Port();
             Assert.Throws<HILAPIException>(() => port.Read("Model Root/NoVariable"));
             Assert.Throws<HILAPIException>(() => port.CreateCapture("NoTask"));

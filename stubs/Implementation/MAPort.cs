@@ -37,7 +37,14 @@ namespace ASAM.HILAPI.torneTec.Implementation
             string name;
             if (!configuration.TryGetValue("PlatformName", out name))
                 throw Error("The configuration names no PlatformName");
-            platform = Platform(name);
+            try
+            {
+                platform = Platform(name);
+            }
+            catch (HILAPIException e)
+            {
+                throw new InvalidOperationException("Could not open a port to <" + name + ">", e);
+            }
             foreach (XElement variable in platform.Elements("Variable"))
             {
                 string value = (string)variable.Attribute("Value");

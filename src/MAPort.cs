@@ -45,8 +45,8 @@ namespace ASAM.HILAPI.torneTec.MAPort
             }
             catch (TargetInvocationException e)
             {
-                // Exceptions raised inside the loaded implementation arrive wrapped by the
-                // reflective creation; rethrowing the inner exception surfaces the original error,
+                // Creator already unwraps the implementation's own errors, which pass through
+                // untouched; only a reflection wrapper that still arrives is unwrapped here,
                 // though its stack trace restarts here.
                 if (null != e.InnerException)
                 {

@@ -163,7 +163,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                 // The private field internalCapture of the wrapper Capture is filled by
                 // reflection; if that field is renamed or moved to a base class, DeclaredOnly
                 // makes the lookup return null and every call ends in "Could not create Capture".
-                FieldInfo field = ((object)capt).GetType().GetField("internalCapture",
+                FieldInfo field = capt.GetType().GetField("internalCapture",
                                             BindingFlags.NonPublic |
                                             BindingFlags.Instance |
                                             BindingFlags.DeclaredOnly

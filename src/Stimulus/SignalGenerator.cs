@@ -46,7 +46,7 @@ namespace ASAM.HILAPI.torneTec.MAPort.Stimulus
         {
             try
             {
-                internalSigGen = sigGen as ISignalGenerator;
+                internalSigGen = sigGen;
             }
             catch (HILAPIException h) { throw h; }
 
@@ -136,7 +136,7 @@ namespace ASAM.HILAPI.torneTec.MAPort.Stimulus
             if (reader is SignalGeneratorSTZReader)
             {
                 SignalGeneratorSTZReader specReader = reader as SignalGeneratorSTZReader;
-                this.internalSigGen.Load(specReader.internalSigGenReader as ISignalGeneratorReader);
+                this.internalSigGen.Load(specReader.internalSigGenReader);
             }
             else
             {
@@ -160,7 +160,7 @@ namespace ASAM.HILAPI.torneTec.MAPort.Stimulus
             if (writer is SignalGeneratorSTZWriter)
             {
                 SignalGeneratorSTZWriter specWriter = writer as SignalGeneratorSTZWriter;
-                this.internalSigGen.Save(specWriter.internalSigGenWriter as ISignalGeneratorWriter);
+                this.internalSigGen.Save(specWriter.internalSigGenWriter);
             }
             else
             {
@@ -185,9 +185,9 @@ namespace ASAM.HILAPI.torneTec.MAPort.Stimulus
                     sigDescSet = new SignalDescriptionSet();
                     ISignalDescriptionSet setTmp = this.internalSigGen.SignalDescriptionSet;
                     FieldInfo fInfo = sigDescSet.GetType().GetField("internalSigDescSet", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance);
-                    fInfo.SetValue(sigDescSet, setTmp); ;
+                    fInfo.SetValue(sigDescSet, setTmp);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // Any failure, including a missing field, is reported as this message and the
                     // original exception is dropped.

@@ -124,7 +124,7 @@ namespace ASAM.HILAPI.torneTec.MAPort.Stimulus
             }
             set
             {
-                setSchemaFilePath(ref internalSigGenReader, (string)value);
+                setSchemaFilePath(ref internalSigGenReader, value);
             }
         }
 

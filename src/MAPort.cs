@@ -182,8 +182,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
             ISignalGenerator signalGenFtom_torneTec = internalMAPort.CreateSignalGenerator();
             // Each generator from the implementation is handed back inside a SignalGenerator
             // wrapper instead of being returned directly.
-            ISignalGenerator signalGenWrapper = new SignalGenerator(signalGenFtom_torneTec);
-            return signalGenWrapper;
+            return new SignalGenerator(signalGenFtom_torneTec);
         }
 
         public DataType GetDataType(string variableName)
@@ -227,8 +226,6 @@ namespace ASAM.HILAPI.torneTec.MAPort
         /// </summary>
         public static List<String> getAvailablePlatforms()
         {
-            IMAPort isOurDeliveryType = null;
-
             try
             {
                 Type foundInterface = null;
@@ -288,7 +285,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                     // The target is invoked with a null instance, so the implementation's
                     // getAvailablePlatforms must be static; an instance method would fail on
                     // invocation.
-                    return (List<String>)(method.Invoke(isOurDeliveryType, null));
+                    return (List<String>)(method.Invoke(null, null));
                     
                 }
                 else
@@ -312,8 +309,6 @@ namespace ASAM.HILAPI.torneTec.MAPort
                                                     out DateTime applDate,
                                                     out ConnectionType conType)
         {
-            IMAPort isOurDeliveryType = null;
-
             try
             {
                 Type foundInterface = null;
@@ -425,7 +420,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                     // Output parameters come back through the args array: reflection writes
                     // ref/out results into the same slots, which is why the values are read back
                     // from args afterwards.
-                    method.Invoke(isOurDeliveryType, args);
+                    method.Invoke(null, args);
 
 
                     applicationPath = (string)args[1];

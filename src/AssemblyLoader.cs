@@ -297,7 +297,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
         /// Unlike Creator, this matches on the type name alone, case-insensitively, across all
         /// types rather than exported ones, and does not check for an interface.
         /// </summary>
-        public static ISignalGeneratorSTIReader createSTZReader(string interfaceString, string assemblyStr, string versionStr, string fileName)
+        public static ISignalGeneratorSTIReader createSTZReader(string className, string assemblyStr, string versionStr, string fileName)
         {
             string installationDir = GetInstallationDirectory();
             string path = installationDir + assemblyStr;
@@ -324,7 +324,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
                 {
                     foreach (Type t in assembly.GetTypes())
                     {
-                        if (t.Name.ToLower() == interfaceString.ToLower())
+                        if (t.Name.ToLower() == className.ToLower())
                         {
                             classType = t;
                             break;

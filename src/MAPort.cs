@@ -93,7 +93,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
         public static Dictionary<string, string> createConfigurationDict(string xmlPath)
         {
             Dictionary<string, string> createdDict = null;
-            Type isOurDeliveryType = null;
+            Type implementationType = null;
 
             try
             {
@@ -108,7 +108,7 @@ namespace ASAM.HILAPI.torneTec.MAPort
 
                         if (null != foundInterface)
                         {
-                            isOurDeliveryType = type;
+                            implementationType = type;
                             break;
                         }
                     }
@@ -118,10 +118,10 @@ namespace ASAM.HILAPI.torneTec.MAPort
                     throw new SystemException(string.Format("Could not load assembly <{0}>",maportAssemblyPath));
                 }
 
-                if (null != isOurDeliveryType)
+                if (null != implementationType)
                 {
                     MethodInfo method = null;
-                    method = isOurDeliveryType.GetMethod("createConfigurationDict");
+                    method = implementationType.GetMethod("createConfigurationDict");
                     Trace.Assert(method != null, "Could not get < createConfigurationDict > - method");
 
                     object[] args = new object[1];
@@ -179,10 +179,10 @@ namespace ASAM.HILAPI.torneTec.MAPort
 
         public ISignalGenerator CreateSignalGenerator()
         {
-            ISignalGenerator signalGenFtom_torneTec = internalMAPort.CreateSignalGenerator();
+            ISignalGenerator signalGenFrom_torneTec = internalMAPort.CreateSignalGenerator();
             // Each generator from the implementation is handed back inside a SignalGenerator
             // wrapper instead of being returned directly.
-            return new SignalGenerator(signalGenFtom_torneTec);
+            return new SignalGenerator(signalGenFrom_torneTec);
         }
 
         public DataType GetDataType(string variableName)
